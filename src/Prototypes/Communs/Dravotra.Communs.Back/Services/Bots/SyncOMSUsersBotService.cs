@@ -1,0 +1,25 @@
+using Dravotra.Communs.Abstractions.IServices.Bots;
+using Dravotra.Utilisateurs.Abstractions.IServices;
+using BotWorker.Nabu;
+using Nabu.Data;
+
+namespace Dravotra.Communs.Back.Services.Bots;
+
+public class SyncOMSUsersBotService : TimeSpanBotService, ISyncOMSUsersBotService
+{
+    private readonly IGestionRoleDravotraService _annuaireService;
+    public SyncOMSUsersBotService(IDao dao, IGestionRoleDravotraService annuaireService) : base(dao)
+    {
+        _annuaireService = annuaireService;
+    }
+
+    protected override TimeSpan InitilWaitingTime => TimeSpan.FromMinutes(5);
+
+    public override string DisplayName => "Synchronisation des utilisateurs vers OMS";
+
+    public override async Task Execute(CancellationToken stoppingToken)
+    {
+        DateTime lastSucces = await GetLastSucces();
+        await _annuaireService.SyncUsersOms(lastSucces);
+    }
+}
