@@ -31,7 +31,7 @@ public class GestionNumeroAffaireV2Service(IDao dao, IHumbabaAuthorizationServic
             throw new UnauthorizedKelpieException("Vous n'avez pas les droits pour accès aux numéros d'affaires");
         }
 
-        return await this._dao.SelectByIdAsync<NumeroAffaireEntity, NumeroAffaireSynKroDataDto>(
+        return await this._dao.SelectByIdAsync<NumeroAffaire, NumeroAffaireSynKroDataDto>(
             id,
             n => new NumeroAffaireSynKroDataDto
             {
@@ -57,7 +57,7 @@ public class GestionNumeroAffaireV2Service(IDao dao, IHumbabaAuthorizationServic
 
         var normalizeSearch = filter.Search?.ToUpper().Trim();
 
-        Specification<NumeroAffaireEntity> specification = new()
+        Specification<NumeroAffaire> specification = new()
         {
             Criteria = (n) =>
                     normalizeSearch == null
@@ -85,7 +85,7 @@ public class GestionNumeroAffaireV2Service(IDao dao, IHumbabaAuthorizationServic
                 break;
         }
 
-        var numerosAffaire = await this._dao.SelectAsync<NumeroAffaireEntity, NumeroAffaireDto>(
+        var numerosAffaire = await this._dao.SelectAsync<NumeroAffaire, NumeroAffaireDto>(
             specification,
             n => new NumeroAffaireDto
             {

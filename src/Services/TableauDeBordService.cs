@@ -99,7 +99,7 @@ namespace Dravotra.Communs.Back.Services
                 return;
 
             // Pour un nouveau tableau de bord, le manager est retiré des autres tableaux de bords managés a l'avenir
-            var oldTdbId = await _dao.SelectFirstOrDefaultAsync<TableauDeBord, string>(t => t.IdManager == data.ManagerId && t.IdAgence == data.IdAgence,
+            var oldTdbId = await _dao.SelectFirstOrDefaultAsync<TableauDeBord, string>(t => t.IdManager == data.ManagerId && t.IdAgence == data.IdAgence && t.Id != data.Id,
                                                                                        t => t.Id);
 
             // dissociation du manager sur lientdb autre que l'actuel au cas où il est déjà TdB Manager

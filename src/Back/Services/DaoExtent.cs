@@ -38,6 +38,21 @@ namespace Dravotra.Communs.Back.Services
 				return dao.SelectAsync(criteria, mapper.Mapper, cancellationToken);
 			}
 
+			public Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TMapper>(
+				ISpecification<T> spec,
+				CancellationToken cancellationToken = default
+			)
+				where TMapper :
+					ISelectMapper<T, TSelect>,
+					new()
+				where T : class,
+					IEntity,
+					new()
+			{
+				var mapper = new TMapper();
+				return dao.SelectAsync(spec, mapper.Mapper, cancellationToken);
+			}
+
 			public Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect, TMapper>(
 				ISpecification<T> spec,
 				CancellationToken cancellationToken = default

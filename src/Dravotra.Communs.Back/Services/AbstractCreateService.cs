@@ -38,6 +38,16 @@ public abstract class AbstractCreateService<TApiData, TEntity> : BlazorParameter
     private ILogger<AbstractCreateService<TApiData, TEntity>> _logger;
 
     /// <summary>
+    /// Constructeur avec les services utilisés à la création.
+    /// </summary>
+    protected AbstractCreateService(ILoginService loginService, IDao dao, ILogger<AbstractCreateService<TApiData, TEntity>> logger)
+    {
+        _loginService = loginService;
+        _dao = dao;
+        _logger = logger;
+    }
+
+    /// <summary>
     /// Méthode pour créer une nouvelle entité.
     /// </summary>
     /// <param name="data">Données à créer.</param>
@@ -54,7 +64,7 @@ public abstract class AbstractCreateService<TApiData, TEntity> : BlazorParameter
         var validations = typeof(TApiData).GetCustomAttributes<ApiCreateAttribute>();
         TEntity newData = await data.GetEntity();
         string agenceId = userInfo.AgencePrincipaleId!;
-        if (newData is IAgencySpecifiedEntity agencySpecifiedEntity)
+        if (newData is IAgencySpecificEntity agencySpecifiedEntity)
         {
             agenceId = agencySpecifiedEntity.IdAgence;
         }

@@ -1,12 +1,9 @@
 using Dravotra.Communs.Abstractions.IServices;
 using Dravotra.Communs.Models.Dto.Clients;
 using Dravotra.Communs.Models.Dto.NumeroComptes;
-using Dravotra.Communs.Models.Dto.SubscribedServices;
 using Dravotra.Utilisateurs.Models.Dto.Filters;
 using Dravotra.Utilisateurs.Models.Entities;
-using Com.Evrivo.Lib.WebUtils.Data;
-using com.evrivo.lib.parametrages.Commons.Interfaces;
-using com.evrivo.lib.parametrages.Commons.Models;
+using BlazorParameter.Commons.Interfaces;
 using Humbaba.Authorization;
 using Nabu.Data;
 using System.Security.Claims;

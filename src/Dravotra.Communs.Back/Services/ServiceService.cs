@@ -2,7 +2,6 @@ using Dravotra.Communs.Abstractions.IServices;
 using Dravotra.Communs.Models.Dto.Services;
 using BlazorParameter.Commons.Interfaces;
 using System.Security.Claims;
-using Dravotra.Communs.Models.Entities.ConcernedServices;
 using Dravotra.Utilisateurs.Models.Dto.Services;
 using Dravotra.Utilisateurs.Models.Entities;
 using Nabu.Data;
