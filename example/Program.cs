@@ -1,9 +1,12 @@
 // Opens a SQLite store, adds an agency and its administrator, then uses two parameter services
-// as that user and one as a user without the right.
+// as that user and one as a user without the right. Given the URL of a started tool-server stand-in,
+// it also runs the OMS agency bot once against it.
 using System.Security.Claims;
 using BlazorParameter.Back.Services.Implementations;
 using BlazorParameter.Commons.Interfaces;
 using Dravotra.Communs.Back.Services;
+using Dravotra.Communs.Back.Services.Bots;
+using Dravotra.Communs.Models.Entities;
 using Dravotra.Utilisateurs.Abstractions.IServices;
 using Dravotra.Utilisateurs.Models.Entities;
 using Dravotra.Utilisateurs.Models.Roles;
@@ -50,3 +53,10 @@ foreach (var numero in (await numeros.GetApiPanigationContainer(new() { PageSize
 
 var refused = await numeros.AddOrUpdateNumeroAffaire(new() { Numero = "NA-2026-002", AgenceId = "A1", TableauDeBordId = "T1" }, As("pmartin"));
 Console.WriteLine($"Pour pmartin : {refused.ErrorDetails}");
+
+if (args.Length > 0)
+{
+    await dao.AddAsync(new ToolInfo { IdAgence = "A1", Tool = EDravotraTool.OMS, BaseUri = args[0], IsActive = true });
+    await new SyncOMSAgenciesBotService(dao, new GestionRoleDravotraService(dao)).RunOnce();
+    Console.WriteLine($"Agences envoyées à OMS ({args[0]})");
+}

@@ -36,6 +36,7 @@ public sealed class Store : IDisposable
             .AddSingleton(typeof(ICreateService<,>), typeof(CreateService<,>))
             .AddSingleton(typeof(IUpdateService<,,>), typeof(UpdateService<,,>))
             .AddSingleton(typeof(IDeleteService<,>), typeof(DeleteService<,>))
+            .AddSingleton<IGestionRoleDravotraService, GestionRoleDravotraService>()
             .BuildServiceProvider();
         Dao.AddAsync(new List<Agence>
         {
