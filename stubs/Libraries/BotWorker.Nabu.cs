@@ -34,7 +34,7 @@ namespace BotWorker.Nabu
         {
             var start = DateTime.UtcNow;
             await Execute(stoppingToken);
-            await dao.AddAsync(new BotExecution { Bot = GetType().FullName!, Succes = start }, stoppingToken);
+            await dao.AddAsync(new BotExecution { Bot = GetType().FullName!, Succes = start });
         }
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)

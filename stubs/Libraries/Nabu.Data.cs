@@ -74,8 +74,8 @@ namespace Nabu.Data.Extents
 {
     public static class DaoExtents
     {
-        public static Task<IReadOnlyList<T>> ListAllAsync<T>(this IDao dao, CancellationToken cancellationToken = default) where T : class, IEntity =>
-            dao.SelectAllAsync<T, T>(t => t, cancellationToken);
+        public static Task<IReadOnlyList<T>> ListAllAsync<T>(this IDao dao) where T : class, IEntity =>
+            dao.SelectAllAsync<T, T>(t => t);
     }
 }
 
@@ -83,28 +83,46 @@ namespace Nabu.Data
 {
     public interface IDao
     {
-        Task<bool> AnyAsync<T>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity;
+        Task<bool> AnyAsync<T>(Expression<Func<T, bool>> criteria) where T : class, IEntity;
         Task<int> CountAsync<T>(ISpecification<T> spec, CancellationToken cancellationToken = default) where T : class, IEntity;
         Task<IReadOnlyList<TSelect>> SelectAllAsync<T, TSelect>(Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task<IReadOnlyList<TSelect>> SelectAllAsync<T, TSelect>(CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new();
         Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(Expression<Func<T, bool>> criteria, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity;
         Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(ISpecification<T> spec, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new();
-        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(ISpecification<T> spec, CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new();
-        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TContext>(Expression<Func<T, bool>> criteria, TContext context, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TContext>(ISpecification<T> spec, TContext context, CancellationToken cancellationToken = default) where T : class, IEntity;
         Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(Expression<Func<T, bool>> criteria, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity;
         Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(ISpecification<T> spec, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new();
-        Task<TSelect> SelectByIdAsync<T, TSelect>(string id, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : Entity;
+        Task<TSelect> SelectByIdAsync<T, TSelect>(string id, Expression<Func<T, TSelect>> mapper) where T : Entity;
         Task<IReadOnlyList<TSelect>> SelectGroupBy<T, TKey, TSelect>(ISpecification<T> spec, Expression<Func<T, TKey>> groupBy, Expression<Func<IGrouping<TKey, T>, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task AddAsync<T>(T entity, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task AddAsync<T>(IEnumerable<T> entities, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task UpdateAsync<T>(Expression<Func<T, bool>> criteria, Action<T> update, CancellationToken cancellationToken = default) where T : class, IEntity;
-        Task DeleteAsync<T>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity;
+        Task AddAsync<T>(T entity) where T : class, IEntity;
+        Task AddAsync<T>(IEnumerable<T> entities) where T : class, IEntity;
+        Task UpdateAsync<T>(Expression<Func<T, bool>> criteria, Action<T> update) where T : class, IEntity;
+        Task DeleteAsync<T>(Expression<Func<T, bool>> criteria) where T : class, IEntity;
         Task TransactionBegin();
         Task TransactionCommit();
         Task TransactionRollback();
+
+        // Selects with the mapper that TSelect gives, itself or for a context value.
+        Task<IReadOnlyList<TSelect>> SelectAllAsync<T, TSelect>() where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
+            SelectAllAsync(new TSelect().Mapper);
+
+        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(Expression<Func<T, bool>> criteria) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
+            SelectAsync(criteria, new TSelect().Mapper);
+
+        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(ISpecification<T> spec) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
+            SelectAsync(spec, new TSelect().Mapper);
+
+        Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(Expression<Func<T, bool>> criteria) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
+            SelectFirstOrDefaultAsync(criteria, new TSelect().Mapper);
+
+        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TContext>(Expression<Func<T, bool>> criteria, TContext context) where T : class, IEntity =>
+            SelectAsync(criteria, ContextMapper<T, TSelect, TContext>(context));
+
+        Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TContext>(ISpecification<T> spec, TContext context) where T : class, IEntity =>
+            SelectAsync(spec, ContextMapper<T, TSelect, TContext>(context));
+
+        private static Expression<Func<T, TSelect>> ContextMapper<T, TSelect, TContext>(TContext context) =>
+            Activator.CreateInstance<TSelect>() is IContextSelectMapper<T, TSelect, TContext> mapper
+                ? mapper.GetMapper(context)
+                : throw new InvalidOperationException($"{typeof(TSelect).Name} has no mapper for a {typeof(TContext).Name} context");
     }
 
     /// <summary>
@@ -144,13 +162,8 @@ namespace Nabu.Data
 
         private IQueryable<T> Query<T>() where T : class => Set<T>().AsNoTracking();
 
-        private static Expression<Func<T, TSelect>> ContextMapper<T, TSelect, TContext>(TContext context) =>
-            Activator.CreateInstance<TSelect>() is IContextSelectMapper<T, TSelect, TContext> mapper
-                ? mapper.GetMapper(context)
-                : throw new InvalidOperationException($"{typeof(TSelect).Name} has no mapper for a {typeof(TContext).Name} context");
-
-        public Task<bool> AnyAsync<T>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity =>
-            Query<T>().AnyAsync(criteria, cancellationToken);
+        public Task<bool> AnyAsync<T>(Expression<Func<T, bool>> criteria) where T : class, IEntity =>
+            Query<T>().AnyAsync(criteria);
 
         public Task<int> CountAsync<T>(ISpecification<T> spec, CancellationToken cancellationToken = default) where T : class, IEntity =>
             (spec.Criteria == null ? Query<T>() : Query<T>().Where(spec.Criteria)).CountAsync(cancellationToken);
@@ -158,26 +171,11 @@ namespace Nabu.Data
         public async Task<IReadOnlyList<TSelect>> SelectAllAsync<T, TSelect>(Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity =>
             await Query<T>().Select(mapper).ToListAsync(cancellationToken);
 
-        public Task<IReadOnlyList<TSelect>> SelectAllAsync<T, TSelect>(CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
-            SelectAllAsync(new TSelect().Mapper, cancellationToken);
-
         public async Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(Expression<Func<T, bool>> criteria, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity =>
             await Query<T>().Where(criteria).Select(mapper).ToListAsync(cancellationToken);
 
         public async Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(ISpecification<T> spec, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity =>
             await spec.Apply(Query<T>()).Select(mapper).ToListAsync(cancellationToken);
-
-        public Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
-            SelectAsync(criteria, new TSelect().Mapper, cancellationToken);
-
-        public Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect>(ISpecification<T> spec, CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
-            SelectAsync(spec, new TSelect().Mapper, cancellationToken);
-
-        public Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TContext>(Expression<Func<T, bool>> criteria, TContext context, CancellationToken cancellationToken = default) where T : class, IEntity =>
-            SelectAsync(criteria, ContextMapper<T, TSelect, TContext>(context), cancellationToken);
-
-        public Task<IReadOnlyList<TSelect>> SelectAsync<T, TSelect, TContext>(ISpecification<T> spec, TContext context, CancellationToken cancellationToken = default) where T : class, IEntity =>
-            SelectAsync(spec, ContextMapper<T, TSelect, TContext>(context), cancellationToken);
 
         public Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(Expression<Func<T, bool>> criteria, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity =>
             Query<T>().Where(criteria).Select(mapper).FirstOrDefaultAsync(cancellationToken);
@@ -185,42 +183,38 @@ namespace Nabu.Data
         public Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(ISpecification<T> spec, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity =>
             spec.Apply(Query<T>()).Select(mapper).FirstOrDefaultAsync(cancellationToken);
 
-        public Task<TSelect?> SelectFirstOrDefaultAsync<T, TSelect>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity where TSelect : ISelectMapper<T, TSelect>, new() =>
-            SelectFirstOrDefaultAsync(criteria, new TSelect().Mapper, cancellationToken);
-
-        public async Task<TSelect> SelectByIdAsync<T, TSelect>(string id, Expression<Func<T, TSelect>> mapper, CancellationToken cancellationToken = default) where T : Entity =>
-            (await Query<T>().Where(e => e.Id == id).Select(mapper).FirstOrDefaultAsync(cancellationToken))!;
+        public async Task<TSelect> SelectByIdAsync<T, TSelect>(string id, Expression<Func<T, TSelect>> mapper) where T : Entity =>
+            (await Query<T>().Where(e => e.Id == id).Select(mapper).FirstOrDefaultAsync())!;
 
         public async Task<IReadOnlyList<TSelect>> SelectGroupBy<T, TKey, TSelect>(ISpecification<T> spec, Expression<Func<T, TKey>> groupBy, Expression<Func<IGrouping<TKey, T>, TSelect>> mapper, CancellationToken cancellationToken = default) where T : class, IEntity =>
             await spec.Apply(Query<T>()).GroupBy(groupBy).Select(mapper).ToListAsync(cancellationToken);
 
-        public new Task AddAsync<T>(T entity, CancellationToken cancellationToken = default) where T : class, IEntity =>
-            AddAsync([entity], cancellationToken);
+        public new Task AddAsync<T>(T entity) where T : class, IEntity => AddAsync([entity]);
 
-        public async Task AddAsync<T>(IEnumerable<T> entities, CancellationToken cancellationToken = default) where T : class, IEntity
+        public async Task AddAsync<T>(IEnumerable<T> entities) where T : class, IEntity
         {
             foreach (var entity in entities)
             {
                 if (entity is Entity { Id: null or "" } withoutId) withoutId.Id = Guid.NewGuid().ToString();
                 Set<T>().Add(entity);
             }
-            await SaveAsync(cancellationToken);
+            await SaveAsync();
         }
 
-        public async Task UpdateAsync<T>(Expression<Func<T, bool>> criteria, Action<T> update, CancellationToken cancellationToken = default) where T : class, IEntity
+        public async Task UpdateAsync<T>(Expression<Func<T, bool>> criteria, Action<T> update) where T : class, IEntity
         {
-            foreach (var entity in await Set<T>().Where(criteria).ToListAsync(cancellationToken)) update(entity);
-            await SaveAsync(cancellationToken);
+            foreach (var entity in await Set<T>().Where(criteria).ToListAsync()) update(entity);
+            await SaveAsync();
         }
 
-        public Task DeleteAsync<T>(Expression<Func<T, bool>> criteria, CancellationToken cancellationToken = default) where T : class, IEntity =>
-            Set<T>().Where(criteria).ExecuteDeleteAsync(cancellationToken);
+        public Task DeleteAsync<T>(Expression<Func<T, bool>> criteria) where T : class, IEntity =>
+            Set<T>().Where(criteria).ExecuteDeleteAsync();
 
-        private async Task SaveAsync(CancellationToken cancellationToken)
+        private async Task SaveAsync()
         {
             try
             {
-                await SaveChangesAsync(cancellationToken);
+                await SaveChangesAsync();
             }
             finally
             {
