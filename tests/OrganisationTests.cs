@@ -36,7 +36,8 @@ public class OrganisationTests
         Assert.Equal(["ADMIN P", "CHEF P"], (await service.GetUserByAgence("A1")).Select(u => u.DisplayName));
         var delegation = await service.GetMontantDelegationInfo("T2");
         Assert.Equal(("CHEF P", 5000m), (delegation.ChefServiceName, delegation.MontantMaxDelegation));
-        Assert.Equal(("Bureau d'études", 1), ((await service.GetCheckInfoDisabled(etudes.Id, "A1")).Name, (await service.GetCheckInfoDisabled(etudes.Id, "A1")).NbTableauxDeBordActifs));
+        var disabledInfo = await service.GetCheckInfoDisabled(etudes.Id, "A1");
+        Assert.Equal(("Bureau d'études", 1), (disabledInfo.Name, disabledInfo.NbTableauxDeBordActifs));
         Assert.Equal("ManagerPortail", await Roles(store, "chef"));
     }
 
@@ -102,7 +103,8 @@ public class OrganisationTests
         Assert.Equal(["Etudes", "Travaux"], (await service.GetServiceSelectDatasByAgence("A1")).Select(s => s.DisplayName));
         Assert.Equal(["TDB1 Chantiers"], (await service.GetTdbReferentSelectDatasByService("S1", "T3")).Select(s => s.DisplayName));
         Assert.Equal(["MEMBRE P"], (await service.GetManagerSelectDatasByService("S1", "A1", "T1")).Select(s => s.DisplayName));
-        Assert.Equal(("TDB2", "CHEF P", true), ((await service.GetCheckToggleInfo(t2.Id, "A1")).Code, (await service.GetCheckToggleInfo(t2.Id, "A1")).ManagerName, (await service.GetCheckToggleInfo(t2.Id, "A1")).ServiceEnabled));
+        var toggleInfo = await service.GetCheckToggleInfo(t2.Id, "A1");
+        Assert.Equal(("TDB2", "CHEF P", true), (toggleInfo.Code, toggleInfo.ManagerName, toggleInfo.ServiceEnabled));
 
         await service.AddOrUpdateTableauDeBord(new() { Id = t2.Id, Code = "TDB2", Name = "Plans", IdAgence = "A1", ServiceId = "S2" }, As("admin"));
         Assert.Null((await store.Dao.ListAllAsync<TableauDeBord>()).Single(t => t.Id == "T3").IdReferent);

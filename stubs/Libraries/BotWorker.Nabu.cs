@@ -3,6 +3,7 @@
 using Microsoft.Extensions.Hosting;
 using Nabu.Data;
 using Nabu.Data.Models;
+using Nabu.Data.Querying;
 
 namespace BotWorker.Nabu
 {
@@ -25,8 +26,9 @@ namespace BotWorker.Nabu
         /// <summary>Time of the bot's last successful run; the earliest date when there is none.</summary>
         protected async Task<DateTime> GetLastSucces()
         {
-            var runs = await dao.SelectAsync<BotExecution, DateTime>(e => e.Bot == GetType().FullName, e => e.Succes);
-            return runs.Count == 0 ? DateTime.MinValue : runs.Max();
+            var bot = GetType().FullName;
+            var last = new Specification<BotExecution> { Criteria = e => e.Bot == bot }.OrderBy(e => e.Succes, true);
+            return await dao.SelectFirstOrDefaultAsync(last, e => (DateTime?)e.Succes) ?? DateTime.MinValue;
         }
 
         /// <summary>Runs the bot once and records its start as a success when it ends without error.</summary>
