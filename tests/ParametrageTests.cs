@@ -87,6 +87,9 @@ public class ParametrageTests
         Assert.Null((await service.GetNumeroCompteEditData(ids[0], admin)).Id);
         Assert.Equal(["Arrêté", "Travaux"], (await service.GetServiceSelectDatasByAgence("A1")).Select(s => s.DisplayName));
         Assert.Equal(["Chantiers"], (await service.GetTdbSelectDatasByAgence("A1")).Select(s => s.DisplayName));
+        await store.AddUser("invite", "A1");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => service.AddOrUpdateNumeroDeCompte(new(), As("invite")));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => service.AddExternalNumeroDeCompte(new(), As("invite")));
     }
 
     [Fact]

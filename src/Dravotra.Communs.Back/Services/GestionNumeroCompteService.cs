@@ -82,15 +82,21 @@ namespace Dravotra.Communs.Back.Services
 		{
 			if (string.IsNullOrWhiteSpace(data.Id))
 			{
-				await _createService.Create(data, claimsPrincipal);
+				var createResult = await _createService.Create(data, claimsPrincipal);
+				if (!createResult.Succeed)
+					throw new InvalidOperationException(createResult.ErrorDetails);
 				return;
 			}
-			await _updateService.Update(new NumeroDeCompteFilter { Ids = [data.Id] }, data, claimsPrincipal);
+			var updateResult = await _updateService.Update(new NumeroDeCompteFilter { Ids = [data.Id] }, data, claimsPrincipal);
+			if (!updateResult.Succeed)
+				throw new InvalidOperationException(updateResult.ErrorDetails);
 		}
 		
 		public async Task AddExternalNumeroDeCompte(EditNumeroCompteData data, ClaimsPrincipal? claimsPrincipal = null)
 		{
-			await _createService.Create(data, claimsPrincipal);
+			var createResult = await _createService.Create(data, claimsPrincipal);
+			if (!createResult.Succeed)
+				throw new InvalidOperationException(createResult.ErrorDetails);
 		}
 
 		public Task DeleteNumeroCompte(string idNumeroDeCompte, ClaimsPrincipal? claimsPrincipal = null)
