@@ -73,7 +73,7 @@ public abstract class AbstractCreateService<TApiData, TEntity> : BlazorParameter
         string roleInfo = "";
         foreach (var right in validations.Select(a => a.GetCreateRight(agenceId)))
         {
-            if (userInfo.Roles.Any(r => ((Role)r.Role).Authorize(right)))
+            if (userInfo.Roles.Any(r => r.Role.Authorize(right)))
             {
                 isAuthorized = true;
                 break;

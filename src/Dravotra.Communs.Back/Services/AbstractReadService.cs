@@ -29,11 +29,11 @@ where TFilter : BlazorParameter.Commons.Interfaces.IFilter<TEntity>
         var authorizedAgenceId = new HashSet<string>();
         foreach(var role in connectedUser.Roles.Select(r => r.Role))
         {
-            foreach(var right in attributes.Select(a => a.GetReadRight(((Role)role).ResourceValueIdentity)))
+            foreach(var right in attributes.Select(a => a.GetReadRight(role.ResourceValueIdentity)))
             {
-                if(((Role)role).Authorize(right))
+                if(role.Authorize(right))
                 {
-                    authorizedAgenceId.Add(((Role)role).ResourceValueIdentity);
+                    authorizedAgenceId.Add(role.ResourceValueIdentity);
                 }
             }
         }
@@ -61,11 +61,11 @@ where TFilter : BlazorParameter.Commons.Interfaces.IFilter<TEntity>
         var authorizedAgenceId = new HashSet<string>();
         foreach(var role in connectedUser.Roles.Select(r => r.Role))
         {
-            foreach(var right in attributes.Select(a => a.GetReadRight(((Role)role).ResourceValueIdentity)))
+            foreach(var right in attributes.Select(a => a.GetReadRight(role.ResourceValueIdentity)))
             {
-                if(((Role)role).Authorize(right))
+                if(role.Authorize(right))
                 {
-                    authorizedAgenceId.Add(((Role)role).ResourceValueIdentity);
+                    authorizedAgenceId.Add(role.ResourceValueIdentity);
                 }
             }
         }
@@ -93,11 +93,11 @@ where TFilter : BlazorParameter.Commons.Interfaces.IFilter<TEntity>
         var authorizedAgenceId = new HashSet<string>();
         foreach(var role in connectedUser.Roles.Select(r => r.Role))
         {
-            foreach(var right in attributes.Select(a => a.GetReadRight(((Role)role).ResourceValueIdentity)))
+            foreach(var right in attributes.Select(a => a.GetReadRight(role.ResourceValueIdentity)))
             {
-                if(((Role)role).Authorize(right))
+                if(role.Authorize(right))
                 {
-                    authorizedAgenceId.Add(((Role)role).ResourceValueIdentity);
+                    authorizedAgenceId.Add(role.ResourceValueIdentity);
                 }
             }
         }

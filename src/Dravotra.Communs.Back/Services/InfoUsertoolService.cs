@@ -23,7 +23,7 @@ public class InfoUsertoolService : IInfoUsertoolService
 
     public async Task CheckCanDisabledUser(string identifiant, string idAgence)
     {
-        var toolInfo = await this._dao.SelectAsync<global::Dravotra.Communs.Models.Entities.ToolInfo, (EDravotraTool tool, string baseUri)>(
+        var toolInfo = await this._dao.SelectAsync<Dravotra.Communs.Models.Entities.ToolInfo, (EDravotraTool tool, string baseUri)>(
             ti => ti.IdAgence == idAgence,
             ti => new(ti.Tool, ti.BaseUri));
 

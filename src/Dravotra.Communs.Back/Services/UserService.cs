@@ -48,9 +48,7 @@ namespace Dravotra.Communs.Back.Services
 
             Expression<Func<TableauDeBord, bool>> filter = tdb => idsAccesMax.Contains(tdb.Id);
 
-            var result = await this._dao.SelectAsync<TableauDeBord, TableauDeBordUserData, string>(filter, userIdentifiant);
-
-            return result;
+            return await this._dao.SelectAsync<TableauDeBord, TableauDeBordUserData, string>(filter, userIdentifiant);
         }
 
         public async Task<List<UserReadData>> ReadUsers(UserFilter filter, ClaimsPrincipal? claimsPrincipal = null)
@@ -89,7 +87,7 @@ namespace Dravotra.Communs.Back.Services
                 throw new UnauthorizedAccessException("Unauthorized");
             }
 
-            Expression<Func<Utilisateurs.Models.Entities.Role, bool>> filter = r => r.User.Identifiant == identifiant && role.ResourceValueIdentity == r.RoleIdentityValue  && r.Tool == role.Tool;
+            Expression<Func<Role, bool>> filter = r => r.User.Identifiant == identifiant && role.ResourceValueIdentity == r.RoleIdentityValue  && r.Tool == role.Tool;
             await _dao.UpdateAsync(filter, r =>
             {
                 r.RoleFullName = role.IdentityName;
