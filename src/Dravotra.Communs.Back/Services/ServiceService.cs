@@ -136,8 +136,7 @@ public class ServiceService(IDao dao,
     /// <inheritdoc />
     public async Task<InfoDisabledService> GetCheckInfoDisabled(string idService, string idAgence)
     {
-        return await DaoExtent.SelectFirstOrDefaultAsync<Service, InfoDisabledService, InfoDisabledServiceMapper>(
-            dao,
+        return await dao.SelectFirstOrDefaultAsync<Service, InfoDisabledService, InfoDisabledServiceMapper>(
             service => service.Id == idService && service.IdAgence == idAgence);
     }
 

@@ -21,9 +21,6 @@ public class SynchronisationDravotraService(IDao dao):ISynchronisationDravotraSe
             specification.Criteria = tdb => tdb.Update >= lastSyncDate || tdb.Service.Update >= lastSyncDate || tdb.Agence.Update >= lastSyncDate;
         }
 
-        return await DaoExtent.SelectAsync<TableauDeBord, TdbServiceAgenceInfoDto , TdbServiceAgenceInfoMapper>(
-            dao, 
-            specification.Criteria
-            );
+        return await dao.SelectAsync<TableauDeBord, TdbServiceAgenceInfoDto, TdbServiceAgenceInfoMapper>(specification.Criteria);
     }
 }
