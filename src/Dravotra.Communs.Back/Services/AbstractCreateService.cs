@@ -51,22 +51,22 @@ public abstract class AbstractCreateService<TApiData, TEntity> : BlazorParameter
     /// Méthode pour créer une nouvelle entité.
     /// </summary>
     /// <param name="data">Données à créer.</param>
-    /// <param name="identifiant">Identifiant du principal de sécurité.</param>
+    /// <param name="claimsPrincipal">Identifiant du principal de sécurité.</param>
     /// <returns>Résultat de l'opération CRUD.</returns>
-    public override async Task<CRUDResult> Create(TApiData data, ClaimsPrincipal? identifiant = null)
+    public override async Task<CRUDResult> Create(TApiData data, ClaimsPrincipal? claimsPrincipal = null)
     {
-        var userInfo = await _loginService.GetConnectedUserInfoByClaim(identifiant);
+        var userInfo = await _loginService.GetConnectedUserInfoByClaim(claimsPrincipal);
         
         if(!(userInfo?.IsConnected ?? false))
         {
-            return CRUDResult.Error(new UnauthorizedAccessException($"User {identifiant} not connected"));
+            return CRUDResult.Error(new UnauthorizedAccessException($"User {claimsPrincipal} not connected"));
         }
         var validations = typeof(TApiData).GetCustomAttributes<ApiCreateAttribute>();
         TEntity newData = await data.GetEntity();
         string agenceId = userInfo.AgencePrincipaleId!;
-        if (newData is IAgencySpecificEntity agencySpecifiedEntity)
+        if (newData is IAgencySpecificEntity agencySpecificEntity)
         {
-            agenceId = agencySpecifiedEntity.IdAgence;
+            agenceId = agencySpecificEntity.IdAgence;
         }
 
         bool isAuthorized = false;
@@ -78,7 +78,7 @@ public abstract class AbstractCreateService<TApiData, TEntity> : BlazorParameter
                 isAuthorized = true;
                 break;
             }
-            roleInfo += $"User {identifiant} don't have {right.DisplayName} on {right.ResourceValueIdentity}\n";
+            roleInfo += $"User {claimsPrincipal} don't have {right.DisplayName} on {right.ResourceValueIdentity}\n";
         }
 
         if (!isAuthorized)

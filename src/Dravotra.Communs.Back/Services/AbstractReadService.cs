@@ -21,10 +21,10 @@ where TApiData : class, IReadModel<TEntity, TApiData>, new()
 where TEntity : Entity, new()
 where TFilter : BlazorParameter.Commons.Interfaces.IFilter<TEntity>
 {
-    public override async Task<IEnumerable<TApiData>> Read(TFilter filter, ClaimsPrincipal? identifiant = null)
+    public override async Task<IEnumerable<TApiData>> Read(TFilter filter, ClaimsPrincipal? claimsPrincipal = null)
     {
-        var connectedUser = await loginService.GetConnectedUserInfoByClaim(identifiant);
-        if(!(connectedUser?.IsConnected ?? false)) throw new UnauthorizedAccessException($"User {identifiant} not connected");
+        var connectedUser = await loginService.GetConnectedUserInfoByClaim(claimsPrincipal);
+        if(!(connectedUser?.IsConnected ?? false)) throw new UnauthorizedAccessException($"User {claimsPrincipal} not connected");
         var attributes = typeof(TApiData).GetCustomAttributes<ApiReadAttribute>();
         var authorizedAgenceId = new HashSet<string>();
         foreach(var role in connectedUser.Roles.Select(r => r.Role))
@@ -53,10 +53,10 @@ where TFilter : BlazorParameter.Commons.Interfaces.IFilter<TEntity>
             throw;
         }
     }
-    public override async Task<IEnumerable<TContextApiData>> Read<TContextApiData, TContext>(TFilter filter, TContext mapperContext, ClaimsPrincipal? identifiant = null)
+    public override async Task<IEnumerable<TContextApiData>> Read<TContextApiData, TContext>(TFilter filter, TContext mapperContext, ClaimsPrincipal? claimsPrincipal = null)
     {
-        var connectedUser = await loginService.GetConnectedUserInfoByClaim(identifiant);
-        if(!(connectedUser?.IsConnected ?? false)) throw new UnauthorizedAccessException($"User {identifiant} not connected");
+        var connectedUser = await loginService.GetConnectedUserInfoByClaim(claimsPrincipal);
+        if(!(connectedUser?.IsConnected ?? false)) throw new UnauthorizedAccessException($"User {claimsPrincipal} not connected");
         var attributes = typeof(TApiData).GetCustomAttributes<ApiReadAttribute>();
         var authorizedAgenceId = new HashSet<string>();
         foreach(var role in connectedUser.Roles.Select(r => r.Role))
@@ -85,10 +85,10 @@ where TFilter : BlazorParameter.Commons.Interfaces.IFilter<TEntity>
             throw;
         }
     }
-    public async Task<int> Total(TFilter filter, ClaimsPrincipal? identifiant = null)
+    public async Task<int> Total(TFilter filter, ClaimsPrincipal? claimsPrincipal = null)
     {
-        var connectedUser = await loginService.GetConnectedUserInfoByClaim(identifiant);
-        if(!(connectedUser?.IsConnected ?? false)) throw new UnauthorizedAccessException($"User {identifiant} not connected");
+        var connectedUser = await loginService.GetConnectedUserInfoByClaim(claimsPrincipal);
+        if(!(connectedUser?.IsConnected ?? false)) throw new UnauthorizedAccessException($"User {claimsPrincipal} not connected");
         var attributes = typeof(TApiData).GetCustomAttributes<ApiReadAttribute>();
         var authorizedAgenceId = new HashSet<string>();
         foreach(var role in connectedUser.Roles.Select(r => r.Role))

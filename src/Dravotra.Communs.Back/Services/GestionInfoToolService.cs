@@ -77,15 +77,15 @@ public class GestionInfoToolService(
          var toolInfos = await dao.ListAllAsync<ToolInfo>();
          var agences = await dao.SelectAllAsync<Agence, string>(a => a.Id);
          List<ToolInfo> news = [];
-         foreach (var agencId in agences)
+         foreach (var agenceId in agences)
          {
             foreach (var eDravotraTool in outils)
             {
-               if (toolInfos.Any(t => t.Tool == eDravotraTool && t.IdAgence == agencId) is false)
+               if (toolInfos.Any(t => t.Tool == eDravotraTool && t.IdAgence == agenceId) is false)
                {
                   news.Add(new ToolInfo()
                   {
-                     IdAgence = agencId,
+                     IdAgence = agenceId,
                      Tool = eDravotraTool, 
                      BaseUri = "https://localhost:8001",
                      IsActive = false

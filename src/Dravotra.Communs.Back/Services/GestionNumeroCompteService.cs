@@ -46,25 +46,25 @@ namespace Dravotra.Communs.Back.Services
 
 		public async Task<IEnumerable<SelectData<string>>> GetServiceSelectDatasByAgence(string agenceId)
 		{
-			var agenceSelectData = await _dao.SelectAsync<Service, SelectData<string>>(s => s.IdAgence == agenceId, s => new SelectData<string>
+			var serviceData = await _dao.SelectAsync<Service, SelectData<string>>(s => s.IdAgence == agenceId, s => new SelectData<string>
 			{
 				Value = s.Id,
 				DisplayName = $"{s.Name}",
 				Metadata = s.Agence.NomBu
 			});
-			return agenceSelectData.OrderBy(a => a.Metadata).ThenBy(a => a.DisplayName);
+			return serviceData.OrderBy(a => a.Metadata).ThenBy(a => a.DisplayName);
 		}
 
 
 		public async Task<IEnumerable<SelectData<string>>> GetTdbSelectDatasByAgence(string agenceId)
 		{
-			var agenceSelectData = await _dao.SelectAsync<TableauDeBord, SelectData<string>>(tbd => tbd.IdAgence == agenceId, tdb => new SelectData<string>
+			var tdbData = await _dao.SelectAsync<TableauDeBord, SelectData<string>>(tdb => tdb.IdAgence == agenceId, tdb => new SelectData<string>
 			{
 				Value = tdb.Id,
 				DisplayName = $"{tdb.Name}",
 				Metadata = tdb.ServiceId
 			});
-			return agenceSelectData.OrderBy(a => a.Metadata).ThenBy(a => a.DisplayName);
+			return tdbData.OrderBy(a => a.Metadata).ThenBy(a => a.DisplayName);
 		}
 
 		public async Task<List<NumeroDeCompteReadData>> ReadNumeroComptes(NumeroDeCompteFilter filter, ClaimsPrincipal? claimsPrincipal = null)

@@ -23,26 +23,26 @@ public class InfoUsertoolService : IInfoUsertoolService
 
     public async Task CheckCanDisabledUser(string identifiant, string idAgence)
     {
-        var toolInfo = await this._dao.SelectAsync<Dravotra.Communs.Models.Entities.ToolInfo, (EDravotraTool tool, string baseUri)>(
+        var toolInfos = await this._dao.SelectAsync<Dravotra.Communs.Models.Entities.ToolInfo, (EDravotraTool tool, string baseUri)>(
             ti => ti.IdAgence == idAgence,
             ti => new(ti.Tool, ti.BaseUri));
 
-        CantDisableUser? canDisabledUser = null;
+        CantDisableUser? cantDisableUser = null;
 
-        foreach (var (tool, url) in toolInfo)
+        foreach (var (tool, url) in toolInfos)
         {
-            var canDisabledUserItem = await this.CheckUserCanBeDisabled(identifiant, idAgence, tool, url);
+            var cantDisableUserItem = await this.CheckUserCanBeDisabled(identifiant, idAgence, tool, url);
 
-            if (canDisabledUserItem != null)
+            if (cantDisableUserItem != null)
             {
-                canDisabledUser ??= new();
-                canDisabledUser.Items.Add(canDisabledUserItem);
+                cantDisableUser ??= new();
+                cantDisableUser.Items.Add(cantDisableUserItem);
             }
         }
 
-        if (canDisabledUser != null)
+        if (cantDisableUser != null)
         {
-            throw new CantDisableUserException(canDisabledUser);
+            throw new CantDisableUserException(cantDisableUser);
         } 
     }
 

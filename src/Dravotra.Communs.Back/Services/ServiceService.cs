@@ -153,10 +153,10 @@ public class ServiceService(IDao dao,
         {
             await dao.UpdateAsync<Service>(
                 service => service.Id == idService && service.IdAgence == idAgence,
-                tdb =>
+                service =>
                 {
-                    tdb.Enabled = etat;
-                    tdb.IdChefService = !etat ? null : tdb.IdChefService;
+                    service.Enabled = etat;
+                    service.IdChefService = !etat ? null : service.IdChefService;
                 });
             if (!etat)
             {

@@ -7,10 +7,10 @@ namespace Dravotra.Communs.Back.Services.Bots;
 
 public class SyncOMSAgenciesBotService : TimeSpanBotService, ISyncOMSAgenciesBotService
 {
-    private readonly IGestionRoleDravotraService _annuaireService;
-    public SyncOMSAgenciesBotService(IDao dao, IGestionRoleDravotraService annuaireService) : base(dao)
+    private readonly IGestionRoleDravotraService _gestionRoleDravotraService;
+    public SyncOMSAgenciesBotService(IDao dao, IGestionRoleDravotraService gestionRoleDravotraService) : base(dao)
     {
-        _annuaireService = annuaireService;
+        _gestionRoleDravotraService = gestionRoleDravotraService;
     }
 
     protected override TimeSpan InitilWaitingTime => TimeSpan.FromMinutes(5);
@@ -20,6 +20,6 @@ public class SyncOMSAgenciesBotService : TimeSpanBotService, ISyncOMSAgenciesBot
     public override async Task Execute(CancellationToken stoppingToken)
     {
         DateTime lastSucces = await GetLastSucces();
-        await _annuaireService.SyncAgencesOMS(lastSucces);
+        await _gestionRoleDravotraService.SyncAgencesOMS(lastSucces);
     }
 }

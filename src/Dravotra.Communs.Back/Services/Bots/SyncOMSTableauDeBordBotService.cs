@@ -7,10 +7,10 @@ namespace Dravotra.Communs.Back.Services.Bots;
 
 public class SyncOMSTableauDeBordBotService : TimeSpanBotService, ISyncOMSTableauDeBordBotService
 {
-    private readonly IGestionRoleDravotraService _annuaireService;
-    public SyncOMSTableauDeBordBotService(IDao dao, IGestionRoleDravotraService annuaireService) : base(dao)
+    private readonly IGestionRoleDravotraService _gestionRoleDravotraService;
+    public SyncOMSTableauDeBordBotService(IDao dao, IGestionRoleDravotraService gestionRoleDravotraService) : base(dao)
     {
-        _annuaireService = annuaireService;
+        _gestionRoleDravotraService = gestionRoleDravotraService;
     }
 
     protected override TimeSpan InitilWaitingTime => TimeSpan.FromMinutes(5);
@@ -20,6 +20,6 @@ public class SyncOMSTableauDeBordBotService : TimeSpanBotService, ISyncOMSTablea
     public override async Task Execute(CancellationToken stoppingToken)
     {
         DateTime lastSucces = await GetLastSucces();
-        await _annuaireService.SyncTableauxDeBordOMS(lastSucces);
+        await _gestionRoleDravotraService.SyncTableauxDeBordOMS(lastSucces);
     }
 }

@@ -7,10 +7,10 @@ namespace Dravotra.Communs.Back.Services.Bots;
 
 public class SyncOMSUsersBotService : TimeSpanBotService, ISyncOMSUsersBotService
 {
-    private readonly IGestionRoleDravotraService _annuaireService;
-    public SyncOMSUsersBotService(IDao dao, IGestionRoleDravotraService annuaireService) : base(dao)
+    private readonly IGestionRoleDravotraService _gestionRoleDravotraService;
+    public SyncOMSUsersBotService(IDao dao, IGestionRoleDravotraService gestionRoleDravotraService) : base(dao)
     {
-        _annuaireService = annuaireService;
+        _gestionRoleDravotraService = gestionRoleDravotraService;
     }
 
     protected override TimeSpan InitilWaitingTime => TimeSpan.FromMinutes(5);
@@ -20,6 +20,6 @@ public class SyncOMSUsersBotService : TimeSpanBotService, ISyncOMSUsersBotServic
     public override async Task Execute(CancellationToken stoppingToken)
     {
         DateTime lastSucces = await GetLastSucces();
-        await _annuaireService.SyncUsersOms(lastSucces);
+        await _gestionRoleDravotraService.SyncUsersOms(lastSucces);
     }
 }
