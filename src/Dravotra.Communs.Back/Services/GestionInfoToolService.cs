@@ -35,7 +35,6 @@ public class GestionInfoToolService(
 
    public async Task ToggleEtat(bool etat, string idInfoTool, string idAgence, ClaimsPrincipal? claims = null)
    {
-      await authorizationService.AuthorizeAsync<AccesInfoTools>(idAgence, claims);
       if (!(await authorizationService.AuthorizeAsync<AccesInfoTools>(idAgence, claims)).Succeeded)
       {
          throw new UnauthorizedAccessException();

@@ -73,7 +73,7 @@ public class ServiceService(IDao dao,
             await dao.UpdateAsync<Service>(s => s.IdAgence == data.IdAgence && s.Id == oldServiceId && s.IdChefService == data.ChefServiceId, s => s.IdChefService = null);
         }
         await dao.UpdateAsync<User>(u => u.Id == data.ChefServiceId, (u) => u.Update = DateTime.UtcNow);
-             }
+    }
 
     public async Task DeleteService(string idService,ClaimsPrincipal? claimsPrincipal = null)
     {
